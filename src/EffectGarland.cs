@@ -126,7 +126,7 @@ namespace ZenriVel.PixelEditor.Effects
                         ii = (int)(Math.Max(0, GarlandsLimit - height * 4) * (1.0-buffer.TimeRatio))/4 + height;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState="+ii+" limit="+GarlandsLimit);
                     }
-                    else if (e_Repeat_Mode == RepeatMode.repeat || state < GarlandsLimit)
+                    else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < GarlandsLimit)
                         ii = (GarlandsLimit - (int)(((long)state) % ((long)GarlandsLimit))) / 4;
                     else
                         ii = 0;
@@ -172,7 +172,7 @@ namespace ZenriVel.PixelEditor.Effects
                         ii = (int)(Math.Max(0, GarlandsLimit - width * 4) * (1.0-buffer.TimeRatio))/4 + width;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState="+ii+" limit="+GarlandsLimit);
                     }
-                    else if (e_Repeat_Mode == RepeatMode.repeat || state < GarlandsLimit)
+                    else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < GarlandsLimit)
                         ii = (GarlandsLimit - (int)(((long)state) % ((long)GarlandsLimit))) / 4;
                     else
                         ii = 0;

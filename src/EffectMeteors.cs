@@ -19,7 +19,7 @@ namespace ZenriVel.PixelEditor.Effects
     /// The IntRange settings are read every frame with GetValue(buffer.TimeRatio) rather than held
     /// as fixed numbers.
     /// </summary>
-    internal sealed class EffectMeteors : JalneVia
+    internal sealed class EffectMeteors : EffectBaseLOR
     {
         /// <summary>
         /// Enum member names are written by ToString and read back by Enum.TryParse, so renaming a

@@ -4,7 +4,7 @@
  */
 namespace ZenriVel.PixelEditor.Effects
 {
-    internal sealed class EffectNone : JalneVia
+    internal sealed class EffectNone : EffectBaseLOR
     {
         #region common code
 

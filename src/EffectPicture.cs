@@ -17,7 +17,7 @@ using System.Windows.Forms;
 
 namespace ZenriVel.PixelEditor.Effects
 {
-    internal sealed class EffectPicture : JalneVia
+    internal sealed class EffectPicture : EffectBaseLOR
     {
 
         /// <summary>
