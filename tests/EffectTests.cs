@@ -127,13 +127,19 @@ namespace PixelEditor.Tests
 
         [Theory]
         [InlineData("Butterfly")]
-        [InlineData("Fireworks")]
         [InlineData("Pinwheel")]
         [InlineData("Spirals")]
         [InlineData("Twinkle")]
         public void DrawsSomething(string name)
         {
             var play = new Play(name).Ticks(40);
+            Assert.True(play.LitCount() > 0);
+        }
+
+        [Fact]
+        public void FireworksAllAtBeginningExplodesInTheFirstFrame()
+        {
+            var play = new Play("Fireworks", setup: e => ((EffectFireworks)e).e_Rate_Change = EffectFireworks.FireworksRateChange.all_at_beginning).Ticks(1);
             Assert.True(play.LitCount() > 0);
         }
     }
