@@ -108,25 +108,20 @@ namespace PixelEditor.Tests
         public void RectangleMovesRightAndPeeksUpFromTheBottom()
         {
             string file = Picture(2);
-            var right = new Play("Picture", 10, 10, e =>
+            Play Moving(EffectBaseClass.RectangleMovement movement) => new Play("Picture", 10, 10, e =>
             {
                 var p = (EffectPicture)e;
                 p.e_Picture_File = file;
                 p.e_Scale_Image = false;
-                p.e_Movement = EffectBaseClass.RectangleMovement.right;
+                p.e_Movement = movement;
                 p.e_Speed.SetLockedValue(50);
-            }).Ticks(3);
+            });
+
+            var right = Moving(EffectBaseClass.RectangleMovement.right).Ticks(3);
             int before = LeftmostLit(right);
             Assert.True(LeftmostLit(right.Ticks(2)) > before);
 
-            var peek = new Play("Picture", 10, 10, e =>
-            {
-                var p = (EffectPicture)e;
-                p.e_Picture_File = file;
-                p.e_Scale_Image = false;
-                p.e_Movement = EffectBaseClass.RectangleMovement.peekaboo_bottom;
-                p.e_Speed.SetLockedValue(50);
-            }).Ticks(1);
+            var peek = Moving(EffectBaseClass.RectangleMovement.peekaboo_bottom).Ticks(1);
             Assert.Equal(0, peek.LitCount());
             peek.Ticks(10);
             Assert.Equal(4, peek.LitCount());
