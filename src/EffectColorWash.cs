@@ -110,7 +110,8 @@ namespace ZenriVel.PixelEditor.Effects
             int numCols = buffer.width;
             HSVValue hsvColor = buffer.GetHSV(0);
             // Centre of the row and column ranges: 5 rows give a yCenter of 2.0, and 4 rows give
-            // 1.5.
+            // 1.5. A single row has centre 0 and is its own centre, so the fades below divide by
+            // at least 0.5, the centre of two rows.
             double yCenter = (numRows - 1) / 2.0;
             double xCenter = (numCols - 1) / 2.0;
 
@@ -130,12 +131,12 @@ namespace ZenriVel.PixelEditor.Effects
                         case ColorWashHorizontal.center_on:
                             // Gives 1 at the centre and 0 at the outer columns. With 5 columns
                             // (xCenter 2), x = 0, 1, 2 give 0, 0.5, 1.
-                            temp.value *= 1.0 - Math.Abs(xCenter - x) / xCenter;
+                            temp.value *= 1.0 - Math.Abs(xCenter - x) / Math.Max(xCenter, 0.5);
                             break;
                         case ColorWashHorizontal.center_off:
                             // The inverse of center_on: dark at the centre and full at the outer
                             // columns.
-                            temp.value *= Math.Abs(xCenter - x) / xCenter;
+                            temp.value *= Math.Abs(xCenter - x) / Math.Max(xCenter, 0.5);
                             break;
                         case ColorWashHorizontal.right_to_left:
                             // Starts at 0 at column 0 and rises to (numCols-1)/numCols at the last
@@ -151,10 +152,10 @@ namespace ZenriVel.PixelEditor.Effects
                             temp.value *= (double)y / (double)numRows;
                             break;
                         case ColorWashVertical.center_on:
-                            temp.value *= 1.0 - Math.Abs(yCenter - y) / yCenter;
+                            temp.value *= 1.0 - Math.Abs(yCenter - y) / Math.Max(yCenter, 0.5);
                             break;
                         case ColorWashVertical.center_off:
-                            temp.value *= Math.Abs(yCenter - y) / yCenter;
+                            temp.value *= Math.Abs(yCenter - y) / Math.Max(yCenter, 0.5);
                             break;
                         case ColorWashVertical.bottom_to_top:
                             temp.value *= 1.0 - (double)y / (double)numRows;

@@ -118,12 +118,13 @@ namespace ZenriVel.PixelEditor.Effects
                     // spacing 0 give 10 * 2 * 4 = 80.
                     int GarlandsLimit = Math.Max(1, height * tmp2 * 4);
                     // With limit 80 and 10 rows, fit-to-duration ignores state and moves ii from
-                    // 40 / 4 + 10 = 20 at time ratio 0 to 10 at ratio 1. The other modes use ii =
+                    // 40 / 4 + 9 = 19 at time ratio 0 to 9 at ratio 1, where the first garland
+                    // reaches its resting line. The other modes use ii =
                     // (80 - state mod 80) / 4, which falls from 20 toward 1 as state grows. Repeat
                     // wraps it, while once_at_speed holds ii at 0 after state reaches the limit.
                     if (e_Repeat_Mode == RepeatMode.once_fit_to_duration)
                     {
-                        ii = (int)(Math.Max(0, GarlandsLimit - height * 4) * (1.0-buffer.TimeRatio))/4 + height;
+                        ii = (int)(Math.Max(0, GarlandsLimit - height * 4) * (1.0-buffer.TimeRatio))/4 + height - 1;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState="+ii+" limit="+GarlandsLimit);
                     }
                     else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < GarlandsLimit)
@@ -169,7 +170,7 @@ namespace ZenriVel.PixelEditor.Effects
                     GarlandsLimit = Math.Max(1, width * tmp2 * 4);
                     if (e_Repeat_Mode == RepeatMode.once_fit_to_duration)
                     {
-                        ii = (int)(Math.Max(0, GarlandsLimit - width * 4) * (1.0-buffer.TimeRatio))/4 + width;
+                        ii = (int)(Math.Max(0, GarlandsLimit - width * 4) * (1.0-buffer.TimeRatio))/4 + width - 1;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState="+ii+" limit="+GarlandsLimit);
                     }
                     else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < GarlandsLimit)

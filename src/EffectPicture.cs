@@ -116,8 +116,8 @@ namespace ZenriVel.PixelEditor.Effects
         }
 
         /// <summary>
-        /// Acts only for ImportXlights3. CHOICE_Pictures_Direction is read with the indexer and so
-        /// must be present; unknown direction text falls to the default case, no movement.
+        /// Acts only for ImportXlights3. An absent CHOICE_Pictures_Direction leaves the movement as
+        /// it was; unknown direction text falls to the default case, no movement.
         /// </summary>
         public override void ImportParms(string programNameVersion, Dictionary<string, string> dicParms)
         {
@@ -139,7 +139,8 @@ namespace ZenriVel.PixelEditor.Effects
                 // Scaling is off unless the direction is "scaled", which turns it back on below.
                 e_Scale_Image = false;
 
-                switch (dicParms["CHOICE_Pictures_Direction"])
+                if (dicParms.TryGetValue("CHOICE_Pictures_Direction", out dummy))
+                switch (dummy)
                 {
                     case "left":
                         e_Movement = RectangleMovement.left;
@@ -266,6 +267,8 @@ namespace ZenriVel.PixelEditor.Effects
                 if (dLoaded || IsFileSequence || image == null)
                 {
                     String actualFile = e_Picture_File;
+                    // Set again below only for a numbered name, so a new path ends the sequence.
+                    IsFileSequence = false;
 
                     int posDot = e_Picture_File.LastIndexOf(".");
 

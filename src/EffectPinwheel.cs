@@ -163,6 +163,7 @@ namespace ZenriVel.PixelEditor.Effects
             e_Arm_Width.SetLockedValue(1);
             e_Arm_Length.SetLockedValue(100);
             e_Arm_Bend.SetLockedValue(0);
+            e_Color_Mode = PinwheelColorMode.color_per_arm;
             e_CCW = false;
             e_Speed.SetLockedValue(12);
             e_Left_Right.SetLockedValue(0);
@@ -222,7 +223,10 @@ namespace ZenriVel.PixelEditor.Effects
                         g.FillClosedCurve(b, pts.ToArray());
                     break;
                 case PinwheelColorMode.inner_and_outer:
-                    // The gradient runs along the line from the centre to the tip point pts[2].
+                    // The gradient runs along the line from the centre to the tip point pts[2]. A
+                    // tip rounded onto the centre gives it no direction and the arm no area.
+                    if (pts[2] == center)
+                        break;
                     using (System.Drawing.Drawing2D.LinearGradientBrush b = new System.Drawing.Drawing2D.LinearGradientBrush(center, pts[2], buffer.GetColor(0), buffer.GetColor(1)))
                         g.FillClosedCurve(b, pts.ToArray());
                     break;

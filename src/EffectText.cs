@@ -154,7 +154,9 @@ namespace ZenriVel.PixelEditor.Effects
                     e_Position_Offset.SetLockedValue(Convert.ToInt32(valstr) - 50);
                 }
 
-                switch (dicParms["CHOICE_Text_Dir1"])
+                // Like the keys above, an absent direction leaves the movement as it was.
+                if (dicParms.TryGetValue("CHOICE_Text_Dir1", out valstr))
+                switch (valstr)
                 {
                     case "left": e_Movement = RectangleMovement.left; break;
                     case "right": e_Movement = RectangleMovement.right; break;

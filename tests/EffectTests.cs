@@ -69,6 +69,20 @@ namespace PixelEditor.Tests
             var play = new Play("Picture", 4, 4, e => ((EffectPicture)e).e_Picture_File = file).Ticks(1);
             Assert.True(play.Is(1, 3, Color.Red));
             Assert.True(play.Is(1, 0, Color.Blue));
+
+            // After a numbered sequence, a two-frame GIF (red, then blue, no delay) is loaded once, so it
+            // does not show the same frame on every tick.
+            string sequence = Path.Combine(Path.GetTempPath(), "pe-sequence-1.png");
+            File.Copy(file, sequence, true);
+            string gif = Path.Combine(Path.GetTempPath(), "pe-picture-test.gif");
+            Func<byte, byte[]> frame = index => new byte[] { 0x21, 0xF9, 4, 0, 0, 0, 0, 0, 0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0, 2, 2, (byte)(0x44 + index * 8), 1, 0 };
+            File.WriteAllBytes(gif, new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 1, 0, 1, 0, 0x80, 0, 0, 255, 0, 0, 0, 0, 255, 0x21, 0xFF, 11 }
+                .Concat(System.Text.Encoding.ASCII.GetBytes("NETSCAPE2.0")).Concat(new byte[] { 3, 1, 0, 0, 0 })
+                .Concat(frame(0)).Concat(frame(1)).Concat(new byte[] { 0x3B }).ToArray());
+            var picture = new Play("Picture", 4, 4, e => ((EffectPicture)e).e_Picture_File = sequence).Ticks(2);
+            ((EffectPicture)picture.Effect).e_Picture_File = gif;
+            var shown = Enumerable.Range(0, 3).Select(t => picture.Ticks(1).Buffer.GetPixel(2, 2)).ToList();
+            Assert.True(shown.Distinct().Count() > 1);
         }
 
         [Fact]
@@ -82,6 +96,12 @@ namespace PixelEditor.Tests
             Color expected = play.Buffer.GetColor(0);
             Assert.Equal(Color.FromArgb(128, 0, 128).ToArgb(), expected.ToArgb());
             Assert.Equal(200, Enumerable.Range(0, 20).Sum(x => Enumerable.Range(0, 10).Count(y => play.Is(x, y, expected))));
+
+            // A single row or column is its own centre, so a centre-on fade leaves it at full brightness.
+            var row = new Play("ColorWash", 20, 1, e => ((EffectColorWash)e).e_Vertical_Fade = EffectColorWash.ColorWashVertical.center_on).Ticks(1);
+            Assert.Equal(20, row.LitInRow(0));
+            var column = new Play("ColorWash", 1, 10, e => ((EffectColorWash)e).e_Horizontal_Fade = EffectColorWash.ColorWashHorizontal.center_on).Ticks(1);
+            Assert.True(column.Is(0, 3, Color.Red));
         }
 
         [Fact]
@@ -116,6 +136,17 @@ namespace PixelEditor.Tests
             Assert.Equal(200, once.LitCount());
             var repeat = new Play("Garland", setup: e => mode(e, EffectBaseClass.RepeatMode.repeat_at_speed));
             Assert.Contains(Enumerable.Range(0, 60), i => repeat.Ticks(1).LitCount() < 200 && repeat.Buffer.EffectTick > 30);
+
+            // Fitted to the duration, the pile of rows or of columns is complete at the last tick.
+            foreach (var fill in new[] { EffectGarland.GarlandFill.bottom_to_top, EffectGarland.GarlandFill.left_to_right })
+            {
+                var fitted = new Play("Garland", setup: e =>
+                {
+                    mode(e, EffectBaseClass.RepeatMode.once_fit_to_duration);
+                    ((EffectGarland)e).e_Garland_Fill = fill;
+                }).Ticks(100);
+                Assert.Equal(200, fitted.LitCount());
+            }
         }
 
         [Fact]
@@ -134,6 +165,17 @@ namespace PixelEditor.Tests
         {
             var play = new Play(name).Ticks(40);
             Assert.True(play.LitCount() > 0);
+        }
+
+        [Fact]
+        public void PinwheelShadedFromTheCentreDrawsWhenTheTipIsOnTheCentre()
+        {
+            var play = new Play("Pinwheel", setup: e =>
+            {
+                ((EffectPinwheel)e).e_Color_Mode = EffectPinwheel.PinwheelColorMode.inner_and_outer;
+                ((EffectPinwheel)e).e_Arm_Length.SetLockedValue(1);
+            }).Ticks(2);
+            Assert.True(play.Is(9, 5, Color.Red));
         }
 
         [Fact]

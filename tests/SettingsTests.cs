@@ -68,6 +68,16 @@ namespace PixelEditor.Tests
             meteors.ImportParms(EffectBaseClass.ImportXlights3, new Dictionary<string, string>
                 { { "CHOICE_Meteors_Type", "Palette" }, { "CHOICE_Meteors_Effect", "Explode" }, { "SLIDER_Speed", "7" } });
             Assert.Equal("palette,10,25,explode,0,17", meteors.Parms2String());
+
+            // Without a direction key, the movement stays as it was.
+            foreach (string name in new[] { "Text", "Picture" })
+            {
+                var moving = MainForm.CreateEffect(name);
+                moving.ResetParms();
+                moving.GetType().GetProperty("e_Movement").SetValue(moving, EffectBaseClass.RectangleMovement.up, null);
+                moving.ImportParms(EffectBaseClass.ImportXlights3, new Dictionary<string, string> { { "SLIDER_Speed", "20" } });
+                Assert.EndsWith(",up,0,10,0,50,True", moving.Parms2String());
+            }
         }
 
         [Fact]
