@@ -70,7 +70,7 @@ namespace ZenriVel.PixelEditor.Effects
 
 
         /// <summary>
-        /// Rainbow (value 0) makes Render call SetHue. Palette makes Render call SetColorBlend
+        /// Rainbow makes Render call SetHue. Palette makes Render call SetColorBlend
         /// instead.
         /// </summary>
         public ButterflyColors e_Colors { get; set; }
@@ -300,7 +300,7 @@ namespace ZenriVel.PixelEditor.Effects
                                     // Rainbow mode maps the result to a hue. Palette mode calls
                                     // SetColorBlend and passes true only when a hue shift has been
                                     // added to the result.
-                                    if ((int)e_Colors == 0)
+                                    if (e_Colors == ButterflyColors.rainbow)
                                     {
                                         buffer.SetHue(x, y, result + dHueOffset);
                                     }
@@ -333,7 +333,7 @@ namespace ZenriVel.PixelEditor.Effects
                             result = Math.Sqrt((arg * arg) + (arg2 * arg2));
                             if (!(chunks > 1 && (int)(result * chunks) % skip == 0))
                             {
-                                if ((int)e_Colors == 0)
+                                if (e_Colors == ButterflyColors.rainbow)
                                 {
                                     buffer.SetHue(x, y, result + dHueOffset);
                                 }
@@ -366,7 +366,7 @@ namespace ZenriVel.PixelEditor.Effects
                             result = Math.Sin(arg) * Math.Cos(arg2);
                             if (!(chunks > 1 && (int)(result * chunks) % skip == 0))
                             {
-                                if ((int)e_Colors == 0)
+                                if (e_Colors == ButterflyColors.rainbow)
                                 {
                                     buffer.SetHue(x, y, result + dHueOffset);
                                 }
@@ -399,7 +399,7 @@ namespace ZenriVel.PixelEditor.Effects
                                 result = dmax > 0 ? distance / dmax : 0;
                                 if (!(chunks > 1 && (int)(result * chunks) % skip == 0))
                                 {
-                                    if ((int)e_Colors == 0)
+                                    if (e_Colors == ButterflyColors.rainbow)
                                     {
                                         buffer.SetHue(x, y, result + dHueOffset);
                                     }
