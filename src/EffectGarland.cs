@@ -101,9 +101,9 @@ namespace ZenriVel.PixelEditor.Effects
 
             double speedActual = e_Speed.GetValue(buffer.TimeRatio);
             int spacing = e_Spacing.GetValue(buffer.TimeRatio);
-            int tmp = e_GarlandType.GetValue(buffer.TimeRatio);
+            int garlandType = e_GarlandType.GetValue(buffer.TimeRatio);
             // Steps between successive garlands; spacing 0 gives 2.
-            int tmp2 = Math.Max(1, spacing + 2);
+            int garlandStep = Math.Max(1, spacing + 2);
             switch (e_Garland_Fill)
             {
                 // An unrecognised fill leaves the frame blank after the Clear above.
@@ -116,7 +116,7 @@ namespace ZenriVel.PixelEditor.Effects
                     state += speedActual * height / 50.0;
                     // Travel, in quarter steps, needed for the last garland to arrive: 10 rows at
                     // spacing 0 give 10 * 2 * 4 = 80.
-                    int GarlandsLimit = Math.Max(1, height * tmp2 * 4);
+                    int GarlandsLimit = Math.Max(1, height * garlandStep * 4);
                     // With limit 80 and 10 rows, fit-to-duration ignores state and moves ii from
                     // 40 / 4 + 9 = 19 at time ratio 0 to 9 at ratio 1, where the first garland
                     // reaches its resting line. The other modes use ii =
@@ -134,10 +134,10 @@ namespace ZenriVel.PixelEditor.Effects
 
                     for (int yy = 0; yy < height; yy++)
                     {
-                        // Garland yy lies tmp2 steps behind the one before it, and minY is its
-                        // resting line, so garland 0 rests at index height - 1 and the last
+                        // Garland yy lies garlandStep steps behind the one before it, and minY is
+                        // its resting line, so garland 0 rests at index height - 1 and the last
                         // garland at 0.
-                        int startX = ii - (yy * tmp2);
+                        int startX = ii - (yy * garlandStep);
                         int minY = height - yy - 1;
                         // Blend position grows with the garland index, from 0 for the first
                         // garland to just under 1 for the last.
@@ -147,7 +147,7 @@ namespace ZenriVel.PixelEditor.Effects
                         {
                             // The shape offset only pushes points further out, so once a garland
                             // reaches its line the clamp to minY flattens it.
-                            int endY = AdjustForGarlandType(startX, xx, tmp);
+                            int endY = AdjustForGarlandType(startX, xx, garlandType);
                             if (endY < minY)
                                 endY = minY;
                             // Points at or beyond height have not entered the buffer yet and are
@@ -167,7 +167,7 @@ namespace ZenriVel.PixelEditor.Effects
                     // Same scheme as the row case, with columns and rows swapped and width in
                     // place of height.
                     state += speedActual * width / 50.0;
-                    GarlandsLimit = Math.Max(1, width * tmp2 * 4);
+                    GarlandsLimit = Math.Max(1, width * garlandStep * 4);
                     if (e_Repeat_Mode == RepeatMode.once_fit_to_duration)
                     {
                         ii = (int)(Math.Max(0, GarlandsLimit - width * 4) * (1.0-buffer.TimeRatio))/4 + width - 1;
@@ -180,13 +180,13 @@ namespace ZenriVel.PixelEditor.Effects
 
                     for (int xx = 0; xx < width; xx++)
                     {
-                        int startY = ii - (xx * tmp2);
+                        int startY = ii - (xx * garlandStep);
                         int minX = width - xx - 1;
                         double distance = (double)xx / width;
 
                         for (int yy = 0; yy < height; yy++)
                         {
-                            int endX = AdjustForGarlandType(startY, yy, tmp);
+                            int endX = AdjustForGarlandType(startY, yy, garlandType);
                             if (endX < minX)
                                 endX = minX;
                             if (endX < width)
@@ -208,7 +208,7 @@ namespace ZenriVel.PixelEditor.Effects
         private int AdjustForGarlandType(int movementVar, int lateralVar, int garlandType)
         {
             int endPoint = movementVar;
-            int lat5;
+            int lateralPos;
 
             // Offsets repeat along the lateral index. Classic adds 0,1,2,1,0 over each five
             // pixels, swag 0,2,4,2,0, zigzag 0,2,4,6,4,2 over six, and chevron 0,2,0,2,0; any
@@ -218,34 +218,34 @@ namespace ZenriVel.PixelEditor.Effects
             {
                 case 1:
                     // classic
-                    lat5 = lateralVar % 5;
-                    if (lat5 == 2)
+                    lateralPos = lateralVar % 5;
+                    if (lateralPos == 2)
                         endPoint += 2;
-                    else if (lat5 == 1 || lat5 == 3)
+                    else if (lateralPos == 1 || lateralPos == 3)
                         endPoint++;
                     break;
                 case 2:
                     // swag garlands
-                    lat5 = lateralVar % 5;
-                    if (lat5 == 2)
+                    lateralPos = lateralVar % 5;
+                    if (lateralPos == 2)
                         endPoint += 4;
-                    else if (lat5 == 1 || lat5 == 3)
+                    else if (lateralPos == 1 || lateralPos == 3)
                         endPoint += 2;
                     break;
                 case 3:
                     // zig zag
-                    lat5 = lateralVar % 6;
-                    if (lat5 == 3)
+                    lateralPos = lateralVar % 6;
+                    if (lateralPos == 3)
                         endPoint += 6;
-                    else if (lat5 == 2 || lat5 == 4)
+                    else if (lateralPos == 2 || lateralPos == 4)
                         endPoint += 4;
-                    else if (lat5 == 1 || lat5 == 5)
+                    else if (lateralPos == 1 || lateralPos == 5)
                         endPoint += 2;
                     break;
                 case 4:
                     // chevron
-                    lat5 = lateralVar % 5;
-                    if (lat5 == 1 || lat5 == 3)
+                    lateralPos = lateralVar % 5;
+                    if (lateralPos == 1 || lateralPos == 3)
                         endPoint += 2;
                     break;
             }
