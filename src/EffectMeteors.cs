@@ -108,10 +108,9 @@ namespace ZenriVel.PixelEditor.Effects
             if (parms.Length >= 1)
             {
                 MeteorsColorScheme newColorScheme;
-                string dummy = parms[0];
                 // If the text does not parse, TryParse sets the out value to the enum's zero
                 // member, so the scheme becomes rainbow instead of keeping its old value.
-                Enum.TryParse(dummy, out newColorScheme);
+                Enum.TryParse(parms[0], out newColorScheme);
                 e_Color_Scheme = newColorScheme;
             }
 
@@ -127,11 +126,10 @@ namespace ZenriVel.PixelEditor.Effects
 
             if (parms.Length >= 4)
             {
-                MeteorsType dummyMeteorsType;
-                string dummy = parms[3];
+                MeteorsType newMeteorsType;
                 // An unparsable name likewise yields the zero member, down.
-                Enum.TryParse(dummy, out dummyMeteorsType);
-                e_Meteors_Effect = dummyMeteorsType;
+                Enum.TryParse(parms[3], out newMeteorsType);
+                e_Meteors_Effect = newMeteorsType;
             }
 
             if (parms.Length >= 5)
@@ -192,27 +190,27 @@ namespace ZenriVel.PixelEditor.Effects
                         break;
                 }
 
-                string dummy;
+                string parmValue;
 
-                if (dicParms.TryGetValue("SLIDER_Meteors_Count", out dummy))
+                if (dicParms.TryGetValue("SLIDER_Meteors_Count", out parmValue))
                 {
-                    e_Meteor_Count.SetLockedValue(dummy);
+                    e_Meteor_Count.SetLockedValue(parmValue);
                 }
 
-                if (dicParms.TryGetValue("SLIDER_Meteors_Length", out dummy))
+                if (dicParms.TryGetValue("SLIDER_Meteors_Length", out parmValue))
                 {
-                    e_Tail_Length.SetLockedValue(dummy);
+                    e_Tail_Length.SetLockedValue(parmValue);
                 }
-                if (dicParms.TryGetValue("SLIDER_Meteors_Swirl_Intensity", out dummy))
+                if (dicParms.TryGetValue("SLIDER_Meteors_Swirl_Intensity", out parmValue))
                 {
-                    e_Swirl_Intensity.SetLockedValue(dummy);
+                    e_Swirl_Intensity.SetLockedValue(parmValue);
                 }
 
-                if (dicParms.TryGetValue("SLIDER_Speed", out dummy))
+                if (dicParms.TryGetValue("SLIDER_Speed", out parmValue))
                 {
                     // Scales by 2.5 in integer arithmetic: 10 becomes 25 and 7 becomes 35/2 = 17;
                     // Convert.ToInt32 throws on non-numeric text.
-                    e_Speed.SetLockedValue(Convert.ToInt32(dummy) * 5 / 2);
+                    e_Speed.SetLockedValue(Convert.ToInt32(parmValue) * 5 / 2);
                 }
 
             }
@@ -228,7 +226,7 @@ namespace ZenriVel.PixelEditor.Effects
             e_Color_Scheme = MeteorsColorScheme.rainbow;
             e_Meteor_Count.SetLockedValue(10);
             e_Tail_Length.SetLockedValue(25);
-            e_Meteors_Effect = EffectMeteors.MeteorsType.down;
+            e_Meteors_Effect = MeteorsType.down;
             e_Swirl_Intensity.SetLockedValue(0);
             e_Speed.SetLockedValue(12);
         }
