@@ -53,7 +53,7 @@ namespace ZenriVel.PixelEditor.Effects
         /// </summary>
         public override string Parms2String()
         {
-            return Uri.EscapeDataString(e_Picture_File).ToString() + parmsep +
+            return Uri.EscapeDataString(e_Picture_File) + parmsep +
                 e_Scale_Image.ToString() + parmsep +
                 e_Movement.ToString() + parmsep +
                 e_Position_Offset.ToString() + parmsep + 
@@ -85,10 +85,10 @@ namespace ZenriVel.PixelEditor.Effects
 
             if (parms.Length >= 3)
             {
-                EffectBaseClass.RectangleMovement dummyMovement;
+                EffectBaseClass.RectangleMovement newMovement;
                 // Unparsable text leaves the movement at the enum's zero member.
-                Enum.TryParse(parms[2], out dummyMovement);
-                e_Movement = dummyMovement;
+                Enum.TryParse(parms[2], out newMovement);
+                e_Movement = newMovement;
             }
             if (parms.Length >= 4)
             {
@@ -124,23 +124,23 @@ namespace ZenriVel.PixelEditor.Effects
             if (programNameVersion == ImportXlights3)
             {
 
-                string dummy;
-                if (dicParms.TryGetValue("TEXTCTRL_Pictures_Filename", out dummy))
+                string parmValue;
+                if (dicParms.TryGetValue("TEXTCTRL_Pictures_Filename", out parmValue))
                 {
-                    e_Picture_File = dummy;
+                    e_Picture_File = parmValue;
                 }
 
-                if (dicParms.TryGetValue("SLIDER_Speed", out dummy))
+                if (dicParms.TryGetValue("SLIDER_Speed", out parmValue))
                 {
                     // Integer scaling by 2.5: 10 becomes 25, 7 becomes 17.
-                    e_Speed.SetLockedValue(Convert.ToInt32(dummy)*5/2);
+                    e_Speed.SetLockedValue(Convert.ToInt32(parmValue)*5/2);
                 }
 
                 // Scaling is off unless the direction is "scaled", which turns it back on below.
                 e_Scale_Image = false;
 
-                if (dicParms.TryGetValue("CHOICE_Pictures_Direction", out dummy))
-                switch (dummy)
+                if (dicParms.TryGetValue("CHOICE_Pictures_Direction", out parmValue))
+                switch (parmValue)
                 {
                     case "left":
                         e_Movement = RectangleMovement.left;
@@ -261,10 +261,10 @@ namespace ZenriVel.PixelEditor.Effects
 
                 // True when the path differs from the one last loaded, including the first frame
                 // after ResetState.
-                bool dLoaded = e_Picture_File != LastFileName;
+                bool pathChanged = e_Picture_File != LastFileName;
 
                 // Sequences take this branch every frame so the numbered file can advance.
-                if (dLoaded || IsFileSequence || image == null)
+                if (pathChanged || IsFileSequence || image == null)
                 {
                     String actualFile = e_Picture_File;
                     // Set again below only for a numbered name, so a new path ends the sequence.
@@ -286,7 +286,7 @@ namespace ZenriVel.PixelEditor.Effects
                         if ( fnNoDot.EndsWith("-1"))
                         {
                             IsFileSequence = true;
-                            FileSequenceNum = dLoaded ? 1 : FileSequenceNum+1;
+                            FileSequenceNum = pathChanged ? 1 : FileSequenceNum+1;
                             actualFile = fnNoDot.Substring(0, fnNoDot.Length - 1) + FileSequenceNum.ToString() + extension;   
                             if ( !File.Exists(actualFile ))
                             {
@@ -297,7 +297,7 @@ namespace ZenriVel.PixelEditor.Effects
                         else if ( fnNoDot.EndsWith("0000"))
                         {
                             IsFileSequence = true;
-                            FileSequenceNum = dLoaded ? 0 : FileSequenceNum+1;
+                            FileSequenceNum = pathChanged ? 0 : FileSequenceNum+1;
                             actualFile = fnNoDot.Substring(0, fnNoDot.Length - 4) + FileSequenceNum.ToString("0000") + extension;   
                             if ( !File.Exists(actualFile ))
                             {
