@@ -18,7 +18,7 @@ namespace ZenriVel.PixelEditor.Effects
     {
         public EffectCurtain() { }
 
-        public EffectCurtain.CurtainEdge e_Curtain_Edge { get; set; }
+        public CurtainEdge e_Curtain_Edge { get; set; }
 
         public enum CurtainEdge : int
         {
@@ -30,7 +30,7 @@ namespace ZenriVel.PixelEditor.Effects
             top
         }
 
-        public EffectCurtain.CurtainMovement e_Movement { get; set; }
+        public CurtainMovement e_Movement { get; set; }
 
         /// <summary>
         /// Render uses the value as a number: open and close give direction 0 and 1, and the
@@ -51,7 +51,7 @@ namespace ZenriVel.PixelEditor.Effects
             get { return this.m_Swag_Width; }
         }
 
-        public EffectCurtain.CurtainRepeatMode e_Repeat_Mode { get; set; }
+        public CurtainRepeatMode e_Repeat_Mode { get; set; }
 
         public enum CurtainRepeatMode : int
         {
@@ -257,9 +257,9 @@ namespace ZenriVel.PixelEditor.Effects
                 // limit 20.
                 if (e_Repeat_Mode == CurtainRepeatMode.once_fit_to_duration)
                 {
-                    double tempbuff = this.buffer.TimeRatio;
-                    limit = (int)(tempbuff * (width));
-                    loops = (int)(tempbuff * (height));
+                    double timeRatio = this.buffer.TimeRatio;
+                    limit = (int)(timeRatio * (width));
+                    loops = (int)(timeRatio * (height));
                 }
                 else if (e_Repeat_Mode == CurtainRepeatMode.repeat_at_speed_blend_colors ||
                          e_Repeat_Mode == CurtainRepeatMode.repeat_at_speed_rotate_colors ||
@@ -288,11 +288,11 @@ namespace ZenriVel.PixelEditor.Effects
             {
                 if (e_Repeat_Mode == CurtainRepeatMode.once_fit_to_duration)
                 {
-                    double tempbuff = this.buffer.TimeRatio;
+                    double timeRatio = this.buffer.TimeRatio;
                     // Each half of the duration makes a full sweep. For example, a ratio of 0.75
                     // on width 40 gives (0.25*2)*40 = 20.
-                    limit = tempbuff <= 0.5 ? (int)(tempbuff * 2 * (width)) : (int)((tempbuff - .5) * 2 * width);
-                    loops = tempbuff <= 0.5 ? (int)(tempbuff * 2 * (height)) : (int)((tempbuff - .5) * 2 * height);
+                    limit = timeRatio <= 0.5 ? (int)(timeRatio * 2 * (width)) : (int)((timeRatio - .5) * 2 * width);
+                    loops = timeRatio <= 0.5 ? (int)(timeRatio * 2 * (height)) : (int)((timeRatio - .5) * 2 * height);
                 }
                 else if (e_Repeat_Mode == CurtainRepeatMode.repeat_at_speed_blend_colors ||
                          e_Repeat_Mode == CurtainRepeatMode.repeat_at_speed_rotate_colors ||
