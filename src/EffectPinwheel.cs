@@ -262,17 +262,17 @@ namespace ZenriVel.PixelEditor.Effects
                 {
 
                     // the radius of each arm, in pixels.
-                    double arm_Length2 = buffer.DiagLen * arm_Length / 200;
+                    double arm_Radius = buffer.DiagLen * arm_Length / 200;
 
                     // the width of each arm, in radians
-                    double arm_Width2 = (2 * Math.PI / 64) * arm_Width;
+                    double arm_Width_Angle = (2 * Math.PI / 64) * arm_Width;
 
                    // the bend of each arm, in radians
-                    double arm_Bend2 = (2 * Math.PI / 64) * arm_Bend;
+                    double arm_Bend_Angle = (2 * Math.PI / 64) * arm_Bend;
 
                       // make sure for CCW arms are still wider than zero
-                    if (arm_Bend2 < 0)
-                        arm_Width2 = -arm_Width2;
+                    if (arm_Bend_Angle < 0)
+                        arm_Width_Angle = -arm_Width_Angle;
 
                     // Dividing by 101 maps -50..50 into 0..w-1; for example, with w = 100, -50
                     // gives 0, 0 gives 49 and 50 gives 99. This keeps the SetPixel below inside
@@ -281,7 +281,7 @@ namespace ZenriVel.PixelEditor.Effects
 
                     // for each arm, calculate its angle in radians and draw it.
                     for (int i = 0; i < arm_Number; i++)
-                        DrawArm(g, center, arm_Length2, angle + 2 * Math.PI * i / arm_Number, arm_Width2, arm_Bend2, i);
+                        DrawArm(g, center, arm_Radius, angle + 2 * Math.PI * i / arm_Number, arm_Width_Angle, arm_Bend_Angle, i);
 
                     // add a dot in the center of the image
                     t.SetPixel(center.X, center.Y, buffer.GetColor(0));
