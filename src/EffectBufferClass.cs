@@ -205,7 +205,7 @@ namespace ZenriVel.PixelEditor.Effects
         range = num1;
       }
 
-      return (double)RandomProvider.GetThreadRandom().NextDouble() * (range - num) + num;
+      return RandomProvider.GetThreadRandom().NextDouble() * (range - num) + num;
     }
 
     /// <summary>

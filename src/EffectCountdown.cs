@@ -136,7 +136,7 @@ namespace ZenriVel.PixelEditor.Effects
                             SizeF text_size = dc.MeasureString(displayText, font);
                             // Centres the measured text, then adds offset percent of the height.
                             // For example, an offset of 25 on 40 rows moves it down 10 pixels.
-                            dc.DrawString(displayText, font, text_brush, ((this.buffer.width - text_size.Width) / 2) + 0, ((this.buffer.height - text_size.Height) / 2) + this.buffer.height * offset / 100);
+                            dc.DrawString(displayText, font, text_brush, (this.buffer.width - text_size.Width) / 2, ((this.buffer.height - text_size.Height) / 2) + this.buffer.height * offset / 100);
                         }
                         this.buffer.LoadBitmap(tempbmp);
                     }
