@@ -98,7 +98,7 @@ namespace ZenriVel.PixelEditor.Effects
     public virtual int MaxColorsUsed { get { return 6; } }
 
     /// <summary>
-    /// CalcRectMovement divides speed by 50.0, so a speed of 50 gives a time factor of exactly 1.
+    /// CalcRectMovement divides speed by this, so a speed of 50 gives a time factor of exactly 1.
     /// </summary>
     public const int speedMax = 50;
     public enum RepeatMode
@@ -556,15 +556,15 @@ namespace ZenriVel.PixelEditor.Effects
                            bool resetLocation = false,
                            bool repeat = true)
     {
-      double yheight = (double)buffer.height;
-      double xwidth = (double)buffer.width;
+      double yheight = buffer.height;
+      double xwidth = buffer.width;
 
       // The span of one pass. For crossing moves it is the buffer dimension plus the rectangle
       // dimension, which takes the rectangle from fully off one edge to fully off the other. Left
       // and right peekaboo slide only the rectangle's own width, and top and bottom peekaboo only
       // its height.
-      double xsize = (move == RectangleMovement.peekaboo_left || move == RectangleMovement.peekaboo_right) ? (double)size.Width : xwidth + size.Width;
-      double ysize = (move == RectangleMovement.peekaboo_top || move == RectangleMovement.peekaboo_bottom) ? (double)size.Height : yheight + size.Height;
+      double xsize = (move == RectangleMovement.peekaboo_left || move == RectangleMovement.peekaboo_right) ? size.Width : xwidth + size.Width;
+      double ysize = (move == RectangleMovement.peekaboo_top || move == RectangleMovement.peekaboo_bottom) ? size.Height : yheight + size.Height;
 
       // Counted before any reset; a reset sets the count back to zero.
       peekabooTicks++;
@@ -572,7 +572,7 @@ namespace ZenriVel.PixelEditor.Effects
       // Each axis moves one eighth of its span times speed/50 per call, so one pass takes
       // 400/speed calls. For example, speed 10, buffer width 32 and rectangle width 8 give 0.2 ×
       // 40 / 8 = 1 pixel per call, or 40 calls per crossing.
-      double timefactor = ((double)speed) / 50.0;
+      double timefactor = (double)speed / speedMax;
 
       // slow down x: try for x pixels/sec and y pixels/sec
       double xtravel = timefactor * xsize / 8.0;
@@ -613,17 +613,17 @@ namespace ZenriVel.PixelEditor.Effects
 
       // The offset as a fraction of the buffer: a sine swing of up to bounce/200 around
       // position/100. For example, bounce 50 and position 10 swing between -0.15 and 0.35.
-      double yspan = Math.Sin(WiggleAngle) * ((double)bounce) * (1.0 / 200.0) + (double)position / 100;
+      double offsetFraction = Math.Sin(WiggleAngle) * bounce * (1.0 / 200.0) + (double)position / 100;
       // The centred position on each axis; for example, a buffer width of 32 and a rectangle width
       // of 8 give 12.
       double xStaticPosition = ((double)buffer.width - size.Width) / 2;
       double yStaticPosition = ((double)buffer.height - size.Height) / 2;
 
-      double rectDiagonal = Math.Sqrt((double)((buffer.height * buffer.height) + (buffer.width * buffer.width)));
+      double rectDiagonal = Math.Sqrt((buffer.height * buffer.height) + (buffer.width * buffer.width));
 
       // Atan2 gives the angle of the buffer's diagonal; adding a quarter turn gives the direction
       // across it, which the diagonal moves use for their wobble.
-      double angle = Math.Atan2((double)buffer.height, (double)buffer.width) + (Math.PI / 2);
+      double angle = Math.Atan2(buffer.height, buffer.width) + (Math.PI / 2);
 
       // When this is false, a rectangle that has passed its far edge stays off screen and is no
       // longer moved.
@@ -640,16 +640,16 @@ namespace ZenriVel.PixelEditor.Effects
           if (xOffset < -(size.Width) || resetLocation)
           {
             if (leftRightStayInside)
-              xOffset = (double)buffer.width;
+              xOffset = buffer.width;
           }
           else
             xOffset -= xtravel;
           yOffset = yStaticPosition;
-          yadj = (yheight * yspan);
+          yadj = (yheight * offsetFraction);
           break;
 
         case RectangleMovement.right:
-          if (xOffset > (double)buffer.width || resetLocation)
+          if (xOffset > buffer.width || resetLocation)
           {
             if (leftRightStayInside)
               xOffset = -(size.Width);
@@ -657,7 +657,7 @@ namespace ZenriVel.PixelEditor.Effects
           else
             xOffset += xtravel;
           yOffset = yStaticPosition;
-          yadj = yheight * yspan;
+          yadj = yheight * offsetFraction;
           break;
 
         // The vertical moves mirror the horizontal ones: they wrap past the top or bottom edge,
@@ -671,11 +671,11 @@ namespace ZenriVel.PixelEditor.Effects
           else
             yOffset -= ytravel;
           xOffset = xStaticPosition;
-          xadj = (xwidth * yspan);
+          xadj = (xwidth * offsetFraction);
           break;
 
         case RectangleMovement.down:
-          if (yOffset > (double)yheight || resetLocation)
+          if (yOffset > yheight || resetLocation)
           {
             if (repeat || resetLocation)
               yOffset = -(size.Height);
@@ -683,7 +683,7 @@ namespace ZenriVel.PixelEditor.Effects
           else
             yOffset += ytravel;
           xOffset = xStaticPosition;
-          xadj = (xwidth * yspan);
+          xadj = (xwidth * offsetFraction);
           break;
 
         case RectangleMovement.up_left:
@@ -694,8 +694,8 @@ namespace ZenriVel.PixelEditor.Effects
           {
             if (repeat || resetLocation)
             {
-              xOffset = (double)buffer.width;
-              yOffset = (double)buffer.height;
+              xOffset = buffer.width;
+              yOffset = buffer.height;
             }
           }
           else
@@ -704,17 +704,17 @@ namespace ZenriVel.PixelEditor.Effects
             yOffset -= ytravel;
           }
           // The wobble is applied across the diagonal, scaled by the diagonal length.
-          xadj = -rectDiagonal * yspan * Math.Cos(angle);
-          yadj = -rectDiagonal * yspan * Math.Sin(angle);
+          xadj = -rectDiagonal * offsetFraction * Math.Cos(angle);
+          yadj = -rectDiagonal * offsetFraction * Math.Sin(angle);
           break;
 
         case RectangleMovement.up_right:
-          if (xOffset > (double)buffer.width || yOffset < -(size.Height) || resetLocation)
+          if (xOffset > buffer.width || yOffset < -(size.Height) || resetLocation)
           {
             if (repeat || resetLocation)
             {
               xOffset = -(size.Width);
-              yOffset = (double)buffer.height;
+              yOffset = buffer.height;
             }
           }
           else
@@ -722,16 +722,16 @@ namespace ZenriVel.PixelEditor.Effects
             xOffset += xtravel;
             yOffset -= ytravel;
           }
-          xadj = rectDiagonal * yspan * Math.Cos(angle - (Math.PI / 2));
-          yadj = rectDiagonal * yspan * Math.Sin(angle - (Math.PI / 2));
+          xadj = rectDiagonal * offsetFraction * Math.Cos(angle - (Math.PI / 2));
+          yadj = rectDiagonal * offsetFraction * Math.Sin(angle - (Math.PI / 2));
           break;
 
         case RectangleMovement.down_left:
-          if (xOffset < -(size.Width) || yOffset > (double)buffer.height || resetLocation)
+          if (xOffset < -(size.Width) || yOffset > buffer.height || resetLocation)
           {
             if (repeat || resetLocation)
             {
-              xOffset = (double)buffer.width;
+              xOffset = buffer.width;
               yOffset = -(size.Height);
             }
           }
@@ -740,12 +740,12 @@ namespace ZenriVel.PixelEditor.Effects
             xOffset -= xtravel;
             yOffset += ytravel;
           }
-          xadj = rectDiagonal * yspan * Math.Cos(angle - (Math.PI / 2));
-          yadj = rectDiagonal * yspan * Math.Sin(angle - (Math.PI / 2));
+          xadj = rectDiagonal * offsetFraction * Math.Cos(angle - (Math.PI / 2));
+          yadj = rectDiagonal * offsetFraction * Math.Sin(angle - (Math.PI / 2));
           break;
 
         case RectangleMovement.down_right:
-          if (xOffset > (double)buffer.width || yOffset > (double)buffer.height || resetLocation)
+          if (xOffset > buffer.width || yOffset > buffer.height || resetLocation)
           {
             if (repeat || resetLocation)
             {
@@ -758,8 +758,8 @@ namespace ZenriVel.PixelEditor.Effects
             xOffset += xtravel;
             yOffset += ytravel;
           }
-          xadj = -rectDiagonal * yspan * Math.Cos(angle);
-          yadj = -rectDiagonal * yspan * Math.Sin(angle);
+          xadj = -rectDiagonal * offsetFraction * Math.Cos(angle);
+          yadj = -rectDiagonal * offsetFraction * Math.Sin(angle);
           break;
 
         case RectangleMovement.peekaboo_bottom:
@@ -769,29 +769,29 @@ namespace ZenriVel.PixelEditor.Effects
           switch (peekState)
           {
             case PeekState.start:
-              yOffset = (double)buffer.height;
+              yOffset = buffer.height;
               SetPeekState(PeekState.revealing);
               break;
             case PeekState.hidden:
-              yOffset = (double)buffer.height;
+              yOffset = buffer.height;
               CheckPeekTicks(PeekState.revealing, PeekABoo_Hold_Time);
               break;
             case PeekState.revealing:
               yOffset -= ytravel;
               // The position is clamped so the last step cannot overshoot the resting place.
-              if (yOffset <= (double)(buffer.height - size.Height))
+              if (yOffset <= buffer.height - size.Height)
               {
-                yOffset = (double)(buffer.height - size.Height);
+                yOffset = buffer.height - size.Height;
                 SetPeekState(PeekState.shown);
               }
               break;
             case PeekState.shown:
-              yOffset = (double)(buffer.height - size.Height);
+              yOffset = buffer.height - size.Height;
               CheckPeekTicks(PeekState.hiding, PeekABoo_Hold_Time);
               break;
             case PeekState.hiding:
               yOffset += ytravel;
-              if (yOffset >= (double)(buffer.height))
+              if (yOffset >= buffer.height)
               {
                 // Without repeat the cycle ends in done. The offset then stays wherever hiding
                 // left it, at or past the edge.
@@ -800,7 +800,7 @@ namespace ZenriVel.PixelEditor.Effects
               break;
           }
           xOffset = xStaticPosition;
-          xadj = (xwidth * yspan);
+          xadj = (xwidth * offsetFraction);
           break;
 
         case RectangleMovement.peekaboo_top:
@@ -829,14 +829,14 @@ namespace ZenriVel.PixelEditor.Effects
               break;
             case PeekState.hiding:
               yOffset -= ytravel;
-              if (yOffset <= (double)(-size.Height))
+              if (yOffset <= -size.Height)
               {
                 SetPeekState(repeat ? PeekState.hidden : PeekState.done);
               }
               break;
           }
           xOffset = xStaticPosition;
-          xadj = (xwidth * yspan);
+          xadj = (xwidth * offsetFraction);
           break;
 
         case RectangleMovement.peekaboo_left:
@@ -866,14 +866,14 @@ namespace ZenriVel.PixelEditor.Effects
               break;
             case PeekState.hiding:
               xOffset -= xtravel;
-              if (xOffset <= (double)(-size.Width))
+              if (xOffset <= -size.Width)
               {
                 SetPeekState(repeat ? PeekState.hidden : PeekState.done);
               }
               break;
           }
           yOffset = yStaticPosition;
-          yadj = (yheight * yspan);
+          yadj = (yheight * offsetFraction);
           break;
 
         case RectangleMovement.peekaboo_right:
@@ -882,42 +882,42 @@ namespace ZenriVel.PixelEditor.Effects
           switch (peekState)
           {
             case PeekState.start:
-              xOffset = (double)buffer.width;
+              xOffset = buffer.width;
               SetPeekState(PeekState.revealing);
               break;
             case PeekState.hidden:
-              xOffset = (double)buffer.width;
+              xOffset = buffer.width;
               CheckPeekTicks(PeekState.revealing, PeekABoo_Hold_Time);
               break;
             case PeekState.revealing:
               xOffset -= xtravel;
-              if (xOffset <= (double)(buffer.width - size.Width))
+              if (xOffset <= buffer.width - size.Width)
               {
-                xOffset = (double)(buffer.width - size.Width);
+                xOffset = buffer.width - size.Width;
                 SetPeekState(PeekState.shown);
               }
               break;
             case PeekState.shown:
-              xOffset = (double)(buffer.width - size.Width);
+              xOffset = buffer.width - size.Width;
               CheckPeekTicks(PeekState.hiding, PeekABoo_Hold_Time);
               break;
             case PeekState.hiding:
               xOffset += xtravel;
-              if (xOffset >= (double)(buffer.width))
+              if (xOffset >= buffer.width)
               {
                 SetPeekState(repeat ? PeekState.hidden : PeekState.done);
               }
               break;
           }
           yOffset = yStaticPosition;
-          yadj = (yheight * yspan);
+          yadj = (yheight * offsetFraction);
           break;
 
         // No movement: the rectangle sits centred and only wobbles vertically.
         default:
           xOffset = xStaticPosition;
           yOffset = yStaticPosition;
-          yadj = (yheight * yspan);
+          yadj = (yheight * offsetFraction);
           break;
       }
 
