@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using ZenriVel.DotNetShared;
 
 namespace ZenriVel.PixelEditor.Effects
 {
@@ -245,10 +246,10 @@ namespace ZenriVel.PixelEditor.Effects
                 {
                     double radians;
                     if (pattern == FireworksPattern.cross)
-                        radians = Math.PI * ZenriVel.DotNetShared.RandomProvider.GetThreadRandom().Next(4) / 2.0;
+                        radians = Math.PI * RandomProvider.GetThreadRandom().Next(4) / 2.0;
                     else
-                        radians = 2.0 * Math.PI * ZenriVel.DotNetShared.RandomProvider.GetThreadRandom().NextDouble();
-                    double vel = velocity*ZenriVel.DotNetShared.RandomProvider.GetThreadRandom().NextDouble();
+                        radians = 2.0 * Math.PI * RandomProvider.GetThreadRandom().NextDouble();
+                    double vel = velocity*RandomProvider.GetThreadRandom().NextDouble();
                     dx = vel*Math.Cos(radians);
                     dy = vel*Math.Sin(radians);
                     applyGravity = true;

@@ -102,7 +102,7 @@ namespace ZenriVel.PixelEditor.Effects
             {
                 SpiralDirection useMode;
                 // If parsing fails, the out value is the enum default, left_to_right.
-                System.Enum.TryParse(pieces[1], out useMode);
+                Enum.TryParse(pieces[1], out useMode);
                 e_Direction = useMode;
             }
 
@@ -129,7 +129,7 @@ namespace ZenriVel.PixelEditor.Effects
                     default:
                         Spiral_3D use3DMode;
                         // Any other text that fails to parse gives none, the enum default.
-                        System.Enum.TryParse(pieces[6], out use3DMode);
+                        Enum.TryParse(pieces[6], out use3DMode);
                         e_Show_3D = use3DMode;
                         break;
                 }
